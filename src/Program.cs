@@ -96,9 +96,7 @@ namespace Równoległe
         Console.WriteLine("Koniec działania akcji - "+arg+", "+Thread.CurrentThread.ManagedThreadId);
         return DateTime.Now.Ticks;
       };
-      // The state argument "zadanie" is what the action receives as arg, so the printed label is
-      // always "zadanie", not the argument passed in to this method.
-      Task<long> t = new Task<long>(akcja, "zadanie");
+      Task<long> t = new Task<long>(akcja, argument);
       t.Start();
       Console.WriteLine("ZróbCośAsync kończone, "+Thread.CurrentThread.ManagedThreadId);
       return t;
