@@ -1,0 +1,72 @@
+using System;
+using System.Collections.Generic;
+using System.Diagnostics;
+using System.IO;
+using System.Threading.Tasks;
+using Xunit;
+
+namespace Równoległe.Tests
+{
+  public class ProgramTests
+  {
+    const int limit = 120000;
+
+    /// <summary>
+    /// Starts the built program as its users do and reads its lines. With czekajNa it waits
+    /// for a line that starts with it and sends Enter; then it closes the input and checks
+    /// that the program ends.
+    /// </summary>
+    static List<string> Uruchom(string czekajNa, params string[] args)
+    {
+      var info = new ProcessStartInfo("dotnet")
+        { RedirectStandardInput = true, RedirectStandardOutput = true };
+      info.ArgumentList.Add(Path.Combine(AppContext.BaseDirectory, "Rownolegle.dll"));
+      foreach (string a in args)
+        info.ArgumentList.Add(a);
+      var linie = new List<string>();
+      using Process p = Process.Start(info);
+      Func<string, bool> czytaj = (znacznik) =>
+      {
+        string l;
+        while ((l = p.StandardOutput.ReadLine()) != null)
+        {
+          linie.Add(l);
+          if (znacznik != null && l.StartsWith(znacznik))
+            return true;
+        }
+        return znacznik == null;
+      };
+      try
+      {
+        if (czekajNa != null)
+        {
+          Task<bool> t = Task.Run(() => czytaj(czekajNa));
+          Assert.True(t.Wait(limit) && t.Result, "Brak linii: "+czekajNa);
+          p.StandardInput.WriteLine();
+        }
+        p.StandardInput.Close();
+        Assert.True(Task.Run(() => czytaj(null)).Wait(limit));
+        Assert.True(p.WaitForExit(limit));
+      }
+      finally
+      {
+        if (!p.HasExited)
+          p.Kill(true);
+      }
+      return linie;
+    }
+
+    [Fact]
+    public void Main_ZadanieZArgumentem()
+    {
+      List<string> linie = Uruchom("Zadanie: ");
+      int stop = linie.FindIndex(l => l.StartsWith("Main stop: "));
+      int zadanie = linie.FindIndex(l => l.StartsWith("Zadanie: "));
+      Assert.InRange(stop, 0, zadanie-1);
+      Assert.Contains(linie, l => l.StartsWith("Początek działania akcji - zadanie-metoda, "));
+      Assert.Contains(linie, l => l.StartsWith("Koniec działania akcji - zadanie-metoda, "));
+      long wynik = long.Parse(linie[zadanie].Split(' ', ',')[1]);
+      Assert.InRange(DateTime.Now.Ticks-wynik, 0, TimeSpan.TicksPerMinute);
+    }
+  }
+}
