@@ -116,6 +116,8 @@ namespace Równoległe
     }
     static void Main(string[] args)
     {
+      if (args.Length>0 && args[0]=="petle") { Main_Pętle(args); return; }
+      if (args.Length>0 && args[0]=="petle2") { Main_Pętle2(args); return; }
       Console.WriteLine("Main start: "+Thread.CurrentThread.ManagedThreadId);
       _Main();
       Console.WriteLine("Main stop: "+Thread.CurrentThread.ManagedThreadId);
