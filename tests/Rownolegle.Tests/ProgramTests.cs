@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
+using System.Text.RegularExpressions;
 using System.Threading.Tasks;
 using Xunit;
 
@@ -67,6 +68,38 @@ namespace Równoległe.Tests
       Assert.Contains(linie, l => l.StartsWith("Koniec działania akcji - zadanie-metoda, "));
       long wynik = long.Parse(linie[zadanie].Split(' ', ',')[1]);
       Assert.InRange(DateTime.Now.Ticks-wynik, 0, TimeSpan.TicksPerMinute);
+    }
+
+    [Fact]
+    public void Petle_CzasyIPrzyspieszenie()
+    {
+      List<string> linie = Uruchom(null, "petle");
+      Assert.Equal(4, linie.Count);
+      Assert.Equal("Liczba procesorów: "+Environment.ProcessorCount, linie[0]);
+      Match sekw = Regex.Match(linie[1], @"^Czas obliczeń sekw\.: (\d+) ms$");
+      Match równ = Regex.Match(linie[2], @"^Czas obliczeń równ\.: (\d+) ms$");
+      Assert.True(sekw.Success && równ.Success);
+      Assert.StartsWith("\"Przyspieszenie\": ", linie[3]);
+      Assert.Equal(double.Parse(sekw.Groups[1].Value)/double.Parse(równ.Groups[1].Value),
+        double.Parse(linie[3].Substring(18)));
+    }
+
+    [Fact]
+    public void Petle2_StopKończyPętlę()
+    {
+      List<string> linie = Uruchom(null, "petle2");
+      Assert.Matches(@"^Duration: \d+ ms$", linie[^1]);
+      Assert.Contains("Stop", linie);
+      List<string> iteracje = linie.GetRange(0, linie.Count-1).FindAll(l => l!="Stop");
+      Assert.InRange(iteracje.Count, 1, 999);
+      foreach (string l in iteracje)
+      {
+        Match m = Regex.Match(l, @"^([0-6]) \S+ \S+ (.*)$");
+        Assert.True(m.Success, l);
+        int n = int.Parse(m.Groups[1].Value);
+        string s = n%2==0 ? n+"; " : "["+n+"]; ";
+        Assert.Equal(n==0 ? "Stop; "+s : s, m.Groups[2].Value);
+      }
     }
   }
 }
