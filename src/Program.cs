@@ -53,7 +53,7 @@ namespace Równoległe
     }  
     static void Main_Pętle2(string[] args)
     {
-      Random r = new Random();
+      Random r = Random.Shared;
       long suma = 0;
       long licznik = 0;
       Action<int, ParallelLoopState> compute = (i, stanPętli) =>
@@ -73,8 +73,8 @@ namespace Równoległe
             s += n+"; ";
             /*fikcyjny dłuuuugi algorytm, aby coś zajmowało jakąś chwilę*/
             obliczenia(n);
-            suma += n;
-            licznik++;
+            Interlocked.Add(ref suma, n);
+            Interlocked.Increment(ref licznik);
           }
           else
             s += "["+n+"]; ";

@@ -92,14 +92,20 @@ namespace Równoległe.Tests
       Assert.Contains("Stop", linie);
       List<string> iteracje = linie.GetRange(0, linie.Count-1).FindAll(l => l!="Stop");
       Assert.InRange(iteracje.Count, 1, 999);
+      long licznik = 0, suma = 0, maksLicznik = 0, maksSuma = 0;
       foreach (string l in iteracje)
       {
-        Match m = Regex.Match(l, @"^([0-6]) \S+ \S+ (.*)$");
+        Match m = Regex.Match(l, @"^([0-6]) (\d+) (\d+) (.*)$");
         Assert.True(m.Success, l);
         int n = int.Parse(m.Groups[1].Value);
         string s = n%2==0 ? n+"; " : "["+n+"]; ";
-        Assert.Equal(n==0 ? "Stop; "+s : s, m.Groups[2].Value);
+        Assert.Equal(n==0 ? "Stop; "+s : s, m.Groups[4].Value);
+        if (n%2==0) { licznik++; suma += n; }
+        maksLicznik = Math.Max(maksLicznik, long.Parse(m.Groups[2].Value));
+        maksSuma = Math.Max(maksSuma, long.Parse(m.Groups[3].Value));
       }
+      // The iteration that updates them last prints the full totals.
+      Assert.Equal((licznik, suma), (maksLicznik, maksSuma));
     }
   }
 }
