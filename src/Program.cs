@@ -29,8 +29,8 @@ namespace Równoległe
       double[] wyniki = new double[dataCount];
       start = Environment.TickCount;
       for (int i=0; i<m; i++)
-        for (int jj=0; jj<dane.Length; jj++)
-        wyniki[jj] = obliczenia(dane[jj]);
+        for (int j=0; j<dane.Length; j++)
+        wyniki[j] = obliczenia(dane[j]);
       end = Environment.TickCount;  
       durationSeq = end - start;
       Console.WriteLine("Czas obliczeń sekw.: "+durationSeq+" ms");
@@ -107,10 +107,10 @@ namespace Równoległe
     /// </summary>
     static async void _Main()
     {
-      Task<long> t3 = ZróbCośAsync("zadanie-metoda");
+      Task<long> t = ZróbCośAsync("zadanie-metoda");
       Console.WriteLine("Metoda została uruchomiona, "+Thread.CurrentThread.ManagedThreadId);
       
-      long wynik = await t3;
+      long wynik = await t;
       Console.WriteLine("Zadanie: "+wynik+", "+Thread.CurrentThread.ManagedThreadId);
       Console.ReadLine();
     }
